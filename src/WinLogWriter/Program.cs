@@ -1,0 +1,19 @@
+namespace WinLogWriter
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            // Every exception is swallowed, so failures produce no output.
+            try
+            {
+                var r = new Runner();
+                r.Run(args);
+            }
+            catch
+            {
+
+            }
+        }
+    }
+}
