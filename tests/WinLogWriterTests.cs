@@ -33,12 +33,17 @@ namespace Tests
             new Runner().Run(new[] { "Warning", "12", "disk slow" });
             new Runner().Run(new[] { "information", "13", "disk fine" });
 
+            AssertErrorWarningInformation("RenmeNia", new long[] { 11, 12, 13 }, new[] { "disk failed", "disk slow", "disk fine" });
+        }
+
+        // The Application log holds just an error, a warning and an information entry, in that order.
+        internal static void AssertErrorWarningInformation(string source, long[] ids, string[] messages)
+        {
             var entries = Entries("Application");
-            Assert.Equal(3, entries.Length);
-            Assert.All(entries, e => Assert.Equal("RenmeNia", e.Source));
+            Assert.All(entries, e => Assert.Equal(source, e.Source));
             Assert.Equal(new[] { EventLogEntryType.Error, EventLogEntryType.Warning, EventLogEntryType.Information }, entries.Select(e => e.EntryType).ToArray());
-            Assert.Equal(new long[] { 11, 12, 13 }, entries.Select(e => e.InstanceId).ToArray());
-            Assert.Equal(new[] { "disk failed", "disk slow", "disk fine" }, entries.Select(e => e.Message).ToArray());
+            Assert.Equal(ids, entries.Select(e => e.InstanceId).ToArray());
+            Assert.Equal(messages, entries.Select(e => e.Message).ToArray());
         }
 
         [Fact]
