@@ -15,19 +15,19 @@ namespace System.Diagnostics.Eventing.Reader
             this.element = element;
         }
 
-        private XElement System
+        private XElement SystemElement
         {
             get { return element.Element(Events + "System"); }
         }
 
         public string ProviderName
         {
-            get { return (string)System?.Element(Events + "Provider")?.Attribute("Name"); }
+            get { return (string)SystemElement?.Element(Events + "Provider")?.Attribute("Name"); }
         }
 
         public byte? Level
         {
-            get { return (byte?)(int?)System?.Element(Events + "Level"); }
+            get { return (byte?)(int?)SystemElement?.Element(Events + "Level"); }
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace System.Diagnostics.Eventing.Reader
         {
             get
             {
-                string time = (string)System?.Element(Events + "TimeCreated")?.Attribute("SystemTime");
+                string time = (string)SystemElement?.Element(Events + "TimeCreated")?.Attribute("SystemTime");
                 if (time == null)
                 {
                     return null;
