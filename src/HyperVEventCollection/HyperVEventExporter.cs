@@ -72,26 +72,32 @@ namespace HyperVEventCollection
                         switch (args[0].ToLower())
                         {
                             case "error":
-                                EventLog log1 = new EventLog();
-                                // Every entry is written under the same source name, whatever the
-                                // entry type.
-                                log1.Source = "BackupChain";
-                                // A non-numeric id makes int.Parse throw. The outer catch then
-                                // ends the run without writing anything.
-                                int errorid = int.Parse(args[1]);
-                                log1.WriteEntry(args[2], EventLogEntryType.Error, errorid);
+                                using (EventLog log1 = new EventLog())
+                                {
+                                    // Every entry is written under the same source name, whatever the
+                                    // entry type.
+                                    log1.Source = "BackupChain";
+                                    // A non-numeric id makes int.Parse throw. The outer catch then
+                                    // ends the run without writing anything.
+                                    int errorid = int.Parse(args[1]);
+                                    log1.WriteEntry(args[2], EventLogEntryType.Error, errorid);
+                                }
                                 break;
                             case "warning":
-                                EventLog log2 = new EventLog();
-                                log2.Source = "BackupChain";
-                                int warningid = int.Parse(args[1]);
-                                log2.WriteEntry(args[2], EventLogEntryType.Warning, warningid);
+                                using (EventLog log2 = new EventLog())
+                                {
+                                    log2.Source = "BackupChain";
+                                    int warningid = int.Parse(args[1]);
+                                    log2.WriteEntry(args[2], EventLogEntryType.Warning, warningid);
+                                }
                                 break;
                             case "information":
-                                EventLog log3 = new EventLog();
-                                log3.Source = "BackupChain";
-                                int informationid = int.Parse(args[1]);
-                                log3.WriteEntry(args[2], EventLogEntryType.Information, informationid);
+                                using (EventLog log3 = new EventLog())
+                                {
+                                    log3.Source = "BackupChain";
+                                    int informationid = int.Parse(args[1]);
+                                    log3.WriteEntry(args[2], EventLogEntryType.Information, informationid);
+                                }
                                 break;
                             case "collect":
                                 // Collect needs four arguments: the output file and the start and
@@ -159,57 +165,59 @@ namespace HyperVEventCollection
                     data.Columns.Add("Data", typeof(byte[]));
                     data.Columns.Add("xml", typeof(string));
 
-                    EventLog AppLog = new EventLog("Application");
-                    EventLog SystemLog = new EventLog("System");
-                    if ((AppLog != null) && (SystemLog != null))
+                    using (EventLog AppLog = new EventLog("Application"))
+                    using (EventLog SystemLog = new EventLog("System"))
                     {
-                        foreach (EventLogEntry entry in AppLog.Entries)
+                        if ((AppLog != null) && (SystemLog != null))
                         {
-                            Total++;
-                            // Both bounds are inclusive, so an entry stamped exactly at the start
-                            // or end time is exported.
-                            if ((entry.TimeGenerated >= FromTime) && (entry.TimeGenerated <= ToTime))
+                            foreach (EventLogEntry entry in AppLog.Entries)
                             {
-                                // Eerst kijken of het Error of Warning is
-                                if ((entry.EntryType == EventLogEntryType.Error) || (entry.EntryType == EventLogEntryType.Warning))
+                                Total++;
+                                // Both bounds are inclusive, so an entry stamped exactly at the start
+                                // or end time is exported.
+                                if ((entry.TimeGenerated >= FromTime) && (entry.TimeGenerated <= ToTime))
                                 {
-                                    if (OneOf(entry.Source, filters))
+                                    // Eerst kijken of het Error of Warning is
+                                    if ((entry.EntryType == EventLogEntryType.Error) || (entry.EntryType == EventLogEntryType.Warning))
                                     {
-                                        DataRow row = data.NewRow();
-                                        // Column lookup falls back to a case-insensitive match, so
-                                        // "time" finds the column added as "Time".
-                                        row["time"] = entry.TimeGenerated;
-                                        row["type"] = entry.EntryType;
-                                        row["source"] = entry.Source;
-                                        row["message"] = entry.Message;
-                                        row["data"] = entry.Data;
-                                        data.Rows.Add(row);
+                                        if (OneOf(entry.Source, filters))
+                                        {
+                                            DataRow row = data.NewRow();
+                                            // Column lookup falls back to a case-insensitive match, so
+                                            // "time" finds the column added as "Time".
+                                            row["time"] = entry.TimeGenerated;
+                                            row["type"] = entry.EntryType;
+                                            row["source"] = entry.Source;
+                                            row["message"] = entry.Message;
+                                            row["data"] = entry.Data;
+                                            data.Rows.Add(row);
+                                        }
                                     }
-                                }
-                            }                            
-                        }
-                        // The System log goes through the same time, type and source filters as
-                        // the Application log.
-                        foreach (EventLogEntry entry in SystemLog.Entries)
-                        {
-                            Total++;
-                            if ((entry.TimeGenerated >= FromTime) && (entry.TimeGenerated <= ToTime))
+                                }                            
+                            }
+                            // The System log goes through the same time, type and source filters as
+                            // the Application log.
+                            foreach (EventLogEntry entry in SystemLog.Entries)
                             {
-                                // Eerst kijken of het Error of Warning is
-                                if ((entry.EntryType == EventLogEntryType.Error) || (entry.EntryType == EventLogEntryType.Warning))
+                                Total++;
+                                if ((entry.TimeGenerated >= FromTime) && (entry.TimeGenerated <= ToTime))
                                 {
-                                    if (OneOf(entry.Source, filters))
+                                    // Eerst kijken of het Error of Warning is
+                                    if ((entry.EntryType == EventLogEntryType.Error) || (entry.EntryType == EventLogEntryType.Warning))
                                     {
-                                        DataRow row = data.NewRow();
-                                        row["time"] = entry.TimeGenerated;
-                                        row["type"] = entry.EntryType;
-                                        row["source"] = entry.Source;
-                                        row["message"] = entry.Message;
-                                        row["data"] = entry.Data;
-                                        data.Rows.Add(row);
+                                        if (OneOf(entry.Source, filters))
+                                        {
+                                            DataRow row = data.NewRow();
+                                            row["time"] = entry.TimeGenerated;
+                                            row["type"] = entry.EntryType;
+                                            row["source"] = entry.Source;
+                                            row["message"] = entry.Message;
+                                            row["data"] = entry.Data;
+                                            data.Rows.Add(row);
+                                        }
                                     }
-                                }
-                            }                            
+                                }                            
+                            }
                         }
                     }
                     // Each channel is read inside its own try block, so a channel that is absent
