@@ -7,8 +7,7 @@ namespace HyperVEventCollection
             // Every exception is swallowed, so failures produce no output.
             try
             {
-                var r = new HyperVEventExporter();
-                r.Run(args);
+                new HyperVEventExporter().Run(args);
             }
             catch
             {

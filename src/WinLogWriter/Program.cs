@@ -7,8 +7,7 @@ namespace WinLogWriter
             // Every exception is swallowed, so failures produce no output.
             try
             {
-                var r = new Runner();
-                r.Run(args);
+                new Runner().Run(args);
             }
             catch
             {
