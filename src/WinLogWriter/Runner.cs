@@ -18,18 +18,18 @@ namespace WinLogWriter
                         oEventLog.Source = "RenmeNia";
                         // A non-numeric or out-of-range id throws here and is silently swallowed
                         // below.
-                        int nRecordID = int.Parse(args[1]);
+                        int nEventID = int.Parse(args[1]);
                         // Severity matching ignores case; an unrecognised severity writes nothing.
                         switch (args[0].ToLower())
                         {
                             case "error":
-                                oEventLog.WriteEntry(args[2], EventLogEntryType.Error, nRecordID);
+                                oEventLog.WriteEntry(args[2], EventLogEntryType.Error, nEventID);
                                 break;
                             case "warning":
-                                oEventLog.WriteEntry(args[2], EventLogEntryType.Warning, nRecordID);
+                                oEventLog.WriteEntry(args[2], EventLogEntryType.Warning, nEventID);
                                 break;
                             case "information":
-                                oEventLog.WriteEntry(args[2], EventLogEntryType.Information, nRecordID);
+                                oEventLog.WriteEntry(args[2], EventLogEntryType.Information, nEventID);
                                 break;
                         }
                     }
